@@ -16,7 +16,8 @@ namespace AirKnight
         GraphicsDeviceManager graphics;
         SpriteBatch spriteBatch;
 
-        public AirKnight()
+        /// <param name="editLevel">A stage number opens the level editor for it in place of the intro.</param>
+        public AirKnight(int editLevel = 0)
         {
             graphics = new GraphicsDeviceManager(this);
             Content.RootDirectory = "Content";
@@ -30,7 +31,7 @@ namespace AirKnight
             // intro screen is pushed here, before Initialize runs.
             ScreenManager sm = new ScreenManager(this);
             Components.Add(sm);
-            sm.AddScreen(new IntroScreen());
+            sm.AddScreen(editLevel > 0 ? (Screen)new LevelEditorScreen(editLevel) : new IntroScreen());
         }
 
         /// <summary>

@@ -131,8 +131,8 @@ namespace AirKnight
                         nextScreen = new GameplayScreen(1);
                         break;
                     case "Continue":
-                        // Unlike "New Game", this path does not set loading.
                         screenState = Screen.ScreenState.FadeOut;
+                        ScreenManager.loading = true;
                         nextScreen = new GameplayScreen(ScreenManager.playLevel);
                         break;
                     case "Exit":

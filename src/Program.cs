@@ -5,7 +5,7 @@ namespace AirKnight
     {
         static void Main(string[] args)
         {
-            using (AirKnight game = new AirKnight())
+            using (AirKnight game = new AirKnight(args.Length > 0 ? int.Parse(args[0]) : 0))
             {
                 game.Run();
             }

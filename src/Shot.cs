@@ -20,7 +20,7 @@ namespace AirKnight
         public bool enemyShot;
         public int power = 5;
 
-        public Shot(Vector3 position, Vector3 speed, Color color, int power, bool enemyShot)
+        public Shot(Vector3 position, Vector3 speed, Color color, int power, bool enemyShot = false)
         {
             this.speed = speed;
             this.power = power;
@@ -32,7 +32,7 @@ namespace AirKnight
             vs.Fill(color);
         }
 
-        public Shot(Vector3 position, Vector3 speed, Color color, float radius , int power, bool enemyShot)
+        public Shot(Vector3 position, Vector3 speed, Color color, float radius , int power, bool enemyShot = false)
         {
             this.speed = speed;
             this.power = power;
