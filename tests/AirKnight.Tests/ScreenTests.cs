@@ -109,19 +109,17 @@ namespace AirKnight.Tests
         [Fact]
         public void NewGameAndContinueShowLoadingAndOpenAStage()
         {
-            f.Show(new MainMenuScreen());
-            f.Press(Keys.Enter);
-            Assert.True(f.Manager.loading);
-            f.Updates(30);
-            Assert.Equal(1, GameFixture.Field<int>(f.Current, "levelNum"));
-            Assert.False(f.Manager.loading);
-
-            f.Manager.playLevel = 2;
-            f.Show(new MainMenuScreen());
-            f.Press(Keys.Enter);
-            Assert.True(f.Manager.loading);
-            f.Updates(30);
-            Assert.Equal(2, GameFixture.Field<int>(f.Current, "levelNum"));
+            // The cursor starts on "New Game" at stage 1 and on "Continue" past it.
+            foreach (int stage in new[] { 1, 2 })
+            {
+                f.Manager.playLevel = stage;
+                f.Show(new MainMenuScreen());
+                f.Press(Keys.Enter);
+                Assert.True(f.Manager.loading);
+                f.Updates(30);
+                Assert.Equal(stage, GameFixture.Field<int>(f.Current, "levelNum"));
+                Assert.False(f.Manager.loading);
+            }
             File.Delete(f.Manager.settingsFile);
             f.Manager.playLevel = 1;
         }
