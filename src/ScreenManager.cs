@@ -73,13 +73,6 @@ namespace AirKnight
                 LoadScreen(screen);
         }
 
-        protected override void UnloadContent()
-        {
-            foreach (Screen screen in screens)
-                screen.Unload();
-            content.Unload();
-        }
-
         #region Screens
         public void AddScreen(Screen screen)
         {

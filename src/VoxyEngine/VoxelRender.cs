@@ -11,8 +11,9 @@ namespace VoxyEngine
     /// </summary>
     public class VoxelRender
     {
-        // Until SetCameraPosition is called the camera looks at the middle of the playfield from
-        // higher up than a level's camera.
+        // Until SetCameraPosition is called the camera looks at the middle of the playfield from higher
+        // up than a level's camera. The level editor unprojects the mouse through such a fresh renderer
+        // and then adds its own offset, which together put its cursor under the mouse.
         public Vector3 cameraPosition = new Vector3(64f, 150f, 111f);
         Vector3 cameraTarget = new Vector3(64f, 0f, 68f);
 
