@@ -102,10 +102,14 @@ namespace AirKnight
             numberInBaseVS = source.numberInBaseVS;
             mirror = source.mirror;
             looped = source.looped;
+            isWeak = source.isWeak;
             kind = source.kind;
             // This copies the source's current voxels, including any damage already done.
             voxelSpace = new VoxelSpace(source.voxelSpace);
             voxelSpace.SetPosition(position);
+
+            // As in the first constructor, Restore returns the copy to the shape it was placed with.
+            originalVoxelSpace = new VoxelSpace(voxelSpace);
 
             emmiter = new VoxelSpace(1, 1, 1);
             emmiter.isFree = true;

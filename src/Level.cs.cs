@@ -190,7 +190,7 @@ namespace AirKnight
             // and baseEnemys with the numbers it reads.
             Load();
 
-            int level = (int)(levelNum / 4) + (int)levelNum % 4;
+            int level = (int)levelNum % 4;
 
             levelName = "STAGE " + ((int)(levelNum / 4) + 1).ToString() + "-" + level;
         }
@@ -919,7 +919,7 @@ namespace AirKnight
                 }
             }
             // The lower bound keeps levelPosition from going below zero.
-            if (now.IsKeyDown(Keys.Left) && levelPosition > 4)
+            if (now.IsKeyDown(Keys.Left) && levelPosition > 0)
             {
                 levelPosition -= 4;
                 foreach (GameObject go in gameObjects)
@@ -1068,13 +1068,14 @@ namespace AirKnight
             BinaryWriter bw = new BinaryWriter(File.Open("../../../../../AirKnight/AirKnightContent/stage"
                 + levelNum.ToString()+".stg", FileMode.Create));
 
-            // Looped objects are removed from the live list before the count is written, so the
-            // count matches the records that follow.
+            // Only objects that are not looped are counted, so the count matches the records that
+            // follow; the looped strip stays in the live list.
+            int count = 0;
             for (int c = 0; c < gameObjects.Count; c++)
-                if (gameObjects[c].looped)
-                    gameObjects.RemoveAt(c--);
+                if (!gameObjects[c].looped)
+                    count++;
 
-            bw.Write(gameObjects.Count);
+            bw.Write(count);
             foreach (GameObject go in gameObjects)
             {
                 if (!go.looped)

@@ -81,7 +81,20 @@ namespace AirKnight.Tests
                 Assert.Equal(50f, br.ReadSingle());
             }
             level.RemoveObject(new Vector3(42, 3, 60));
-            Assert.Empty(Live<GameObject>(level, "gameObjects"));
+            Assert.Equal(strip, Live<GameObject>(level, "gameObjects").Count);
+        }
+
+        [Fact]
+        public void APlacedCopyOfAWeakTemplateStaysWeakAndRestoresToThePlacedShape()
+        {
+            LevelEditorScreen editor = f.Show(new LevelEditorScreen(9));
+            GameObject template = GameFixture.Field<List<GameObject>>(editor, "baseObjects").Find(g => g.kind == GameObject.GameObjectKind.Weak);
+            GameObject placed = new GameObject(new Vector3(100, 2, 60), template);
+            int whole = placed.voxelSpace.voxels.Count;
+            placed.SphereHit(placed.position, 2, Vector3.Zero);
+            Assert.True(placed.voxelSpace.voxels.Count < whole);
+            placed.Restore();
+            Assert.Equal((true, whole), (placed.isWeak, placed.voxelSpace.voxels.Count));
         }
     }
 }
