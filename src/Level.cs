@@ -168,20 +168,20 @@ namespace AirKnight
             {
                 if (c % 4 == 0)
                 {
-                    AddObject(new GameObject(new Vector3(c * 12 - 12, (float)baseVoxelSpaces[4].meshSize.Y / 2, 32), Vector3.Zero, baseVoxelSpaces[4], GameObject.GameObjectKind.Land1, 4));
-                    AddObject(new GameObject(new Vector3(c * 12 - 12, (float)baseVoxelSpaces[4].meshSize.Y / 2, 96), Vector3.Zero, baseVoxelSpaces[4], GameObject.GameObjectKind.Land1, 4));
+                    AddObject(new GameObject(new Vector3(c * 12 - 12, baseVoxelSpaces[4].meshSize.Y / 2, 32), Vector3.Zero, baseVoxelSpaces[4], GameObject.GameObjectKind.Land1, 4));
+                    AddObject(new GameObject(new Vector3(c * 12 - 12, baseVoxelSpaces[4].meshSize.Y / 2, 96), Vector3.Zero, baseVoxelSpaces[4], GameObject.GameObjectKind.Land1, 4));
 
-                    AddObject(new GameObject(new Vector3(c * 12 + 12, (float)baseVoxelSpaces[4].meshSize.Y / 2, 64), Vector3.Zero, baseVoxelSpaces[4], GameObject.GameObjectKind.Land1, 4));
+                    AddObject(new GameObject(new Vector3(c * 12 + 12, baseVoxelSpaces[4].meshSize.Y / 2, 64), Vector3.Zero, baseVoxelSpaces[4], GameObject.GameObjectKind.Land1, 4));
                 }
                 if (c % 3 == 0)
                 {
-                    AddObject(new GameObject(new Vector3(c * 12, (float)baseVoxelSpaces[0].meshSize.Y / 2, 32), Vector3.Zero, baseVoxelSpaces[0], GameObject.GameObjectKind.Edge1, 0));
-                    AddObject(new GameObject(new Vector3(c * 12, (float)baseVoxelSpaces[0].meshSize.Y / 2, 100), new Vector3(0.0f, 0.0f, 1.0f), baseVoxelSpaces[0], GameObject.GameObjectKind.Edge1, 0));
+                    AddObject(new GameObject(new Vector3(c * 12, baseVoxelSpaces[0].meshSize.Y / 2, 32), Vector3.Zero, baseVoxelSpaces[0], GameObject.GameObjectKind.Edge1, 0));
+                    AddObject(new GameObject(new Vector3(c * 12, baseVoxelSpaces[0].meshSize.Y / 2, 100), new Vector3(0.0f, 0.0f, 1.0f), baseVoxelSpaces[0], GameObject.GameObjectKind.Edge1, 0));
                 }
                 else
                 {
-                    AddObject(new GameObject(new Vector3(c * 12, (float)baseVoxelSpaces[1].meshSize.Y / 2, 32), Vector3.Zero, baseVoxelSpaces[1], GameObject.GameObjectKind.Edge2, 1));
-                    AddObject(new GameObject(new Vector3(c * 12, (float)baseVoxelSpaces[1].meshSize.Y / 2, 100), new Vector3(0.0f, 0.0f, 1.0f), baseVoxelSpaces[1], GameObject.GameObjectKind.Edge2, 1));
+                    AddObject(new GameObject(new Vector3(c * 12, baseVoxelSpaces[1].meshSize.Y / 2, 32), Vector3.Zero, baseVoxelSpaces[1], GameObject.GameObjectKind.Edge2, 1));
+                    AddObject(new GameObject(new Vector3(c * 12, baseVoxelSpaces[1].meshSize.Y / 2, 100), new Vector3(0.0f, 0.0f, 1.0f), baseVoxelSpaces[1], GameObject.GameObjectKind.Edge2, 1));
                 }
             }
 
@@ -190,9 +190,9 @@ namespace AirKnight
             // and baseEnemys with the numbers it reads.
             Load();
 
-            int level = (int)levelNum % 4;
+            int level = levelNum % 4;
 
-            levelName = "STAGE " + ((int)(levelNum / 4) + 1).ToString() + "-" + level;
+            levelName = "STAGE " + (levelNum / 4 + 1).ToString() + "-" + level;
         }
 
 
@@ -405,7 +405,7 @@ namespace AirKnight
                     if (!demoMode)
                     {
                         chopper.position.X += 0.5f;
-                        chopper.position.X += 0.04f * (48 - (float)startCount);               
+                        chopper.position.X += 0.04f * (48 - startCount);               
                     }
             }
             else deadCount--;
@@ -477,8 +477,8 @@ namespace AirKnight
                                 {
                                     // The 0.5 scale is removed by Normalize. Only cannonAngle sets
                                     // direction, and shot speed is 1.5.
-                                    Vector3 direction = new Vector3((float)(0.5f * (float)Math.Cos((double)MathHelper.ToRadians(e.cannonAngle))), 0.0f,
-                                        (float)(-0.5f * (float)Math.Sin((double)MathHelper.ToRadians(e.cannonAngle))));
+                                    Vector3 direction = new Vector3(0.5f * (float)Math.Cos(MathHelper.ToRadians(e.cannonAngle)), 0.0f,
+                                        -0.5f * (float)Math.Sin(MathHelper.ToRadians(e.cannonAngle)));
                                     direction.Normalize();
                                     shots.Add(new Shot(e.position, direction * 1.5f, Color.Wheat, 5, true));
                                     shotSound.Play(soundVolume, 1.0f, 0.0f);
@@ -493,8 +493,8 @@ namespace AirKnight
                             case 999:
                                 if (e.attackTime > 100 && e.attackTime % 10 == 0)
                                 {
-                                    Vector3 direction = new Vector3((float)(0.5f * (float)Math.Cos((double)MathHelper.ToRadians(e.cannonAngle))), 0.0f,
-                                        (float)(-0.5f * (float)Math.Sin((double)MathHelper.ToRadians(e.cannonAngle))));
+                                    Vector3 direction = new Vector3(0.5f * (float)Math.Cos(MathHelper.ToRadians(e.cannonAngle)), 0.0f,
+                                        -0.5f * (float)Math.Sin(MathHelper.ToRadians(e.cannonAngle)));
                                     direction.Normalize();
                                     shots.Add(new Shot(e.position, direction * 1.5f, Color.Wheat, 5, true));
                                     shotSound.Play(soundVolume, 1.0f, 0.0f);
@@ -673,7 +673,7 @@ namespace AirKnight
                             if (go.numberInBaseVS == 14)
                             {
                                 chopper.energy += 25;
-                                chopper.energy = (int)MathHelper.Clamp(chopper.energy, 0, chopper.maxEnergy);
+                                chopper.energy = MathHelper.Clamp(chopper.energy, 0, chopper.maxEnergy);
                                 screenManager.AddMessage("Energy +25");
                             }
                             if (go.numberInBaseVS == 15)
@@ -717,11 +717,11 @@ namespace AirKnight
                                 }
                                 else
                                 {
-                                    go.SphereHit(shots[d].position + new Vector3((float)rnd.Next(-10, 10) * 0.1f, -1, (float)rnd.Next(-10, 10) * 0.1f),
+                                    go.SphereHit(shots[d].position + new Vector3(rnd.Next(-10, 10) * 0.1f, -1, rnd.Next(-10, 10) * 0.1f),
                                         shots[d].bSphere.Radius * 0.6f, shots[d].speed * 0.02f);
-                                    go.SphereHit(shots[d].position + new Vector3((float)rnd.Next(-10, 10) * 0.1f, 1, (float)rnd.Next(-10, 10) * 0.1f),
+                                    go.SphereHit(shots[d].position + new Vector3(rnd.Next(-10, 10) * 0.1f, 1, rnd.Next(-10, 10) * 0.1f),
                                         shots[d].bSphere.Radius * 0.6f, shots[d].speed * 0.02f);
-                                    go.SphereHit(shots[d].position + new Vector3((float)rnd.Next(-10, 10) * 0.1f, 5, (float)rnd.Next(-10, 10) * 0.1f),
+                                    go.SphereHit(shots[d].position + new Vector3(rnd.Next(-10, 10) * 0.1f, 5, rnd.Next(-10, 10) * 0.1f),
                                         shots[d].bSphere.Radius * 0.6f, shots[d].speed * 0.02f);
                                 }
 
@@ -1082,26 +1082,26 @@ namespace AirKnight
                 {
                     // The editor shifts objects left by levelPosition instead of moving the
                     // camera. Adding it back stores the stage X coordinate.
-                    bw.Write((float)go.position.X + levelPosition);
-                    bw.Write((float)go.position.Y);
-                    bw.Write((float)go.position.Z);
+                    bw.Write(go.position.X + levelPosition);
+                    bw.Write(go.position.Y);
+                    bw.Write(go.position.Z);
 
-                    bw.Write((float)go.mirror.X);
-                    bw.Write((float)go.mirror.Y);
-                    bw.Write((float)go.mirror.Z);
+                    bw.Write(go.mirror.X);
+                    bw.Write(go.mirror.Y);
+                    bw.Write(go.mirror.Z);
 
                     bw.Write((int)go.kind);
-                    bw.Write((int)go.numberInBaseVS);
+                    bw.Write(go.numberInBaseVS);
                 }
             }
 
             bw.Write(enemysList.Count);
             foreach (Enemy go in enemysList)
             {
-                bw.Write((float)go.position.X + levelPosition);
-                bw.Write((float)go.position.Y);
-                bw.Write((float)go.position.Z);
-                bw.Write((int)go.numberInBaseEnemys);
+                bw.Write(go.position.X + levelPosition);
+                bw.Write(go.position.Y);
+                bw.Write(go.position.Z);
+                bw.Write(go.numberInBaseEnemys);
             }
 
 
