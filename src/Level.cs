@@ -17,7 +17,7 @@ namespace AirKnight
 
     public class Level : IDisposable
     {
-        #region Chopper
+        #region Fields
         // Media components
         private ContentManager content;
         private ScreenManager screenManager;
@@ -912,10 +912,10 @@ namespace AirKnight
                     go.Update(gameTime);
                 }
 
-                foreach (Enemy go in enemysList)
+                foreach (Enemy e in enemysList)
                 {
-                    go.position.X -= 4;
-                    go.SetPosition(go.position);
+                    e.position.X -= 4;
+                    e.SetPosition(e.position);
                 }
             }
             // The lower bound keeps levelPosition from going below zero.
@@ -931,10 +931,10 @@ namespace AirKnight
                     go.Update(gameTime);
                 }
 
-                foreach (Enemy go in enemysList)
+                foreach (Enemy e in enemysList)
                 {
-                    go.position.X += 4;
-                    go.SetPosition(go.position);
+                    e.position.X += 4;
+                    e.SetPosition(e.position);
                 }
             }
 
@@ -1010,15 +1010,15 @@ namespace AirKnight
                     go.DrawShadow(vr);
             }
 
-            foreach (Enemy go in enemysList)
+            foreach (Enemy e in enemysList)
             {
-                if (go.position.X < vr.cameraPosition.X + 80)
-                    go.DrawShadow(vr);
+                if (e.position.X < vr.cameraPosition.X + 80)
+                    e.DrawShadow(vr);
             }
 
-            foreach (Shot go in shots)
+            foreach (Shot s in shots)
             {
-                go.DrawShadow(vr);
+                s.DrawShadow(vr);
             }
             chopper.DrawShadow(vr);
 
@@ -1039,15 +1039,15 @@ namespace AirKnight
                     go.Draw(vr);
             }
 
-            foreach (Enemy go in enemysList)
+            foreach (Enemy e in enemysList)
             {
-                if (go.position.X < vr.cameraPosition.X + 80)
-                    go.Draw(vr);
+                if (e.position.X < vr.cameraPosition.X + 80)
+                    e.Draw(vr);
             }
 
-            foreach (Shot go in shots)
+            foreach (Shot s in shots)
             {
-                go.Draw(vr);
+                s.Draw(vr);
             }
             chopper.Draw(vr);
             #endregion 
@@ -1096,12 +1096,12 @@ namespace AirKnight
             }
 
             bw.Write(enemysList.Count);
-            foreach (Enemy go in enemysList)
+            foreach (Enemy e in enemysList)
             {
-                bw.Write(go.position.X + levelPosition);
-                bw.Write(go.position.Y);
-                bw.Write(go.position.Z);
-                bw.Write(go.numberInBaseEnemys);
+                bw.Write(e.position.X + levelPosition);
+                bw.Write(e.position.Y);
+                bw.Write(e.position.Z);
+                bw.Write(e.numberInBaseEnemys);
             }
 
 
