@@ -63,7 +63,7 @@ namespace AirKnight
                 GamePadState gamePadState = GamePad.GetState(pI);
 
                 // Detect what controller is connected
-                if (gamePadState.Buttons.Start == ButtonState.Pressed || GamePad.GetState(pI).Buttons.A == ButtonState.Pressed)
+                if (gamePadState.Buttons.Start == ButtonState.Pressed || gamePadState.Buttons.A == ButtonState.Pressed)
                 {
                     ScreenManager.playerIndex = pI;
                     ScreenManager.SelectCursor();
